@@ -15,7 +15,7 @@ namespace StickySlots.Tests {
     /// loads it, over a .cfg that says Enabled = false and holds an old entry.
     /// </summary>
     static class Host {
-        public static readonly string ConfigPath, LoadLog, ConfigAfterLoad;
+        public static readonly string LoadLog, ConfigAfterLoad;
         public static readonly bool EnabledAtLoad;
         public static readonly ControllerHandler Handler;
         public static readonly WinCounterUI Counter;
@@ -23,8 +23,8 @@ namespace StickySlots.Tests {
         static Host() {
             Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "stickyslots-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Paths.ConfigPath);
-            ConfigPath = Path.Combine(Paths.ConfigPath, Plugin.Guid + ".cfg");
-            File.WriteAllText(ConfigPath, "[Old]\nKey = 1\n\n[Slots]\nEnabled = false\n");
+            string cfg = Path.Combine(Paths.ConfigPath, Plugin.Guid + ".cfg");
+            File.WriteAllText(cfg, "[Old]\nKey = 1\n\n[Slots]\nEnabled = false\n");
 
             Handler = new GameObject("ControllerHandler").AddComponent<ControllerHandler>();
             Handler.colors = new Material[] {
@@ -42,7 +42,7 @@ namespace StickySlots.Tests {
             Chainloader.PluginInfos[Plugin.Guid] = new PluginInfo { Instance = plugin };
             Console.SetOut(console);
             LoadLog = log.ToString();
-            ConfigAfterLoad = File.ReadAllText(ConfigPath);
+            ConfigAfterLoad = File.ReadAllText(cfg);
             EnabledAtLoad = Plugin.Enabled.Value;
         }
 
