@@ -172,9 +172,9 @@ namespace SFQoL {
         public static Color SlotColor(int id) {
             ControllerHandler ch = ControllerHandler.Instance;
             if (ch != null && ch.colors != null && id >= 0 && id < ch.colors.Length && ch.colors[id] != null) {
-                Color base_ = ch.colors[id].color;
-                base_.a = 1f;
-                return base_;
+                Color color = ch.colors[id].color;
+                color.a = 1f;
+                return color;
             }
             return Color.white;
         }
