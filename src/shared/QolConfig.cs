@@ -51,7 +51,7 @@ namespace SFQoL {
         public static void DropOld(ConfigFile config, params string[] keep) {
             Dictionary<ConfigDefinition, string> o = Orphans(config);
             if (o == null || o.Count == 0) return;
-            var drop = new System.Collections.Generic.List<ConfigDefinition>();
+            var drop = new List<ConfigDefinition>();
             foreach (ConfigDefinition k in o.Keys) if (System.Array.IndexOf(keep, k.Section) < 0) drop.Add(k);
             if (drop.Count == 0) return;
             foreach (ConfigDefinition k in drop) o.Remove(k);
